@@ -23,12 +23,6 @@ namespace KNmSaldiBD.Tests
             Host = KNmSaldiService.Open(Port);
         }
 
-        public void Reopen()
-        {
-            Host.Close();
-            Host = KNmSaldiService.Open(Port);
-        }
-
         public void Dispose()
         {
             Host.Close();
@@ -221,7 +215,8 @@ namespace KNmSaldiBD.Tests
         public void A_call_after_a_communication_failure_reconnects_logs_in_again_and_retries()
         {
             string table = Provider();
-            host.Reopen();
+            host.Host.Close();
+            host.Host = KNmSaldiService.Open(host.Port);
             object parameters = DBNull.Value;
             Assert.Equal(new object[] { new object[] { 1L, "Ana" } }, server.AS_GetRecords(table, 1, out count, 0, null, ref parameters, ref owner));
         }
