@@ -18,7 +18,7 @@ class Program
             server.Set_Appserver(args[0], args[1]);
             object data_out, owner = null, parameters = DBNull.Value;
             string error;
-            if (server.ProgramLogin(new object[] { args[2], "" }, out data_out, out error) == 1)
+            if (server.ProgramLogin(new object[] { args[2], "" }, out data_out, out error) == 0)
             {
                 Console.WriteLine("Login failed: " + error);
                 return;

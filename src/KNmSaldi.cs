@@ -43,9 +43,9 @@ namespace KNmSaldiBD
             Set_Appserver(g_valueA, g_valueB);
 
             // Logs in again with the last input passed to ProgramLogin, so a reconnect only
-            // restores the session after a login has been made on this instance. A result of 1 is
+            // restores the session after a login has been made on this instance. A result of 0 is
             // treated as failure and ends the retry with the returned error text.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 0)
                 throw new COMException(g_Txterror);
         }
 

@@ -101,11 +101,11 @@ namespace KNmSaldiWCF
             if (name == "")
             {
                 pStError = "ProgramLogin: no user given";
-                return 1;
+                return 0;
             }
             user = name;
             pDataOUT = new object[] { user };
-            return 0;
+            return 1;
         }
 
         public object AS_GetProviderNames()

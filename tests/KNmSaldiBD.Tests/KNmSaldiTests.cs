@@ -50,7 +50,7 @@ namespace KNmSaldiBD.Tests
         void Login()
         {
             server.Set_Appserver("localhost", host.Port.ToString());
-            Assert.Equal(0, server.ProgramLogin(new object[] { "ana", "clave" }, out data_out, out error));
+            Assert.Equal(1, server.ProgramLogin(new object[] { "ana", "clave" }, out data_out, out error));
         }
 
         /// <summary>Logs in and creates a provider of its own holding (1, Ana) and (2, Luis).</summary>
@@ -71,12 +71,12 @@ namespace KNmSaldiBD.Tests
         }
 
         [Fact]
-        public void ProgramLogin_answers_0_with_the_user_or_1_with_the_error_text_when_no_user_is_given()
+        public void ProgramLogin_answers_1_with_the_user_or_0_with_the_error_text_when_no_user_is_given()
         {
             server.Set_Appserver("localhost", host.Port.ToString());
-            Assert.Equal(1, server.ProgramLogin(new object[] { "", "clave" }, out data_out, out error));
+            Assert.Equal(0, server.ProgramLogin(new object[] { "", "clave" }, out data_out, out error));
             Assert.Equal("ProgramLogin: no user given", error);
-            Assert.Equal(0, server.ProgramLogin(new object[] { "ana", "clave" }, out data_out, out error));
+            Assert.Equal(1, server.ProgramLogin(new object[] { "ana", "clave" }, out data_out, out error));
             Assert.Equal(new object[] { "ana" }, data_out);
         }
 
@@ -219,6 +219,11 @@ namespace KNmSaldiBD.Tests
             host.Host = KNmSaldiService.Open(host.Port);
             object parameters = DBNull.Value;
             Assert.Equal(new object[] { new object[] { 1L, "Ana" } }, server.AS_GetRecords(table, 1, out count, 0, null, ref parameters, ref owner));
+            // A replayed login that fails ends the retry with its error text.
+            Assert.Equal(0, server.ProgramLogin(new object[] { "", "clave" }, out data_out, out error));
+            host.Host.Close();
+            host.Host = KNmSaldiService.Open(host.Port);
+            Assert.Equal("ProgramLogin: no user given", Assert.Throws<COMException>(() => server.AS_GetRecords(table, 1, out count, 0, null, ref parameters, ref owner)).Message);
         }
 
         [Fact]
