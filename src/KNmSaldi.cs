@@ -56,8 +56,9 @@ namespace KNmSaldiBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Assigning a new channel drops the old one without closing it; Dispose only closes
-            // the current channel.
+            // The old channel, if any, is aborted before the new one takes its place.
+            if (com != null)
+                ((System.ServiceModel.IClientChannel)com).Abort();
             com = new ServiceWrapper<KNmSaldiBD.ServiceReference.IKNmSaldiWCF>(valueA, valueB).Channel;
 
         }
