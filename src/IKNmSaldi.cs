@@ -10,7 +10,7 @@ namespace KNmSaldiBD
     [ComVisible(true)]
     public interface IKNmSaldi
     {
-            void Set_Appserver(string valueA, string valueB);
+            void Set_Appserver(string server, string port);
             int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
             int Generic(object pDataIN, out object pDataOUT);
             DateTime BuscarFechaServidor();

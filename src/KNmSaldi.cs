@@ -25,7 +25,7 @@ namespace KNmSaldiBD
         /// Last login input, kept so InicializaServer can repeat the login on a new channel.
         /// </summary>
         object g_data_in, g_data_out;
-        string g_Txterror, g_valueA, g_valueB;
+        string g_Txterror, g_server, g_port;
 
         public KNmSaldi()
         {
@@ -40,7 +40,7 @@ namespace KNmSaldiBD
         {
             // Rebuilds the channel from the values kept by the last Set_Appserver call; the
             // faulted channel is replaced, not reopened.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_port);
 
             // Logs in again with the last input passed to ProgramLogin, so a reconnect only
             // restores the session after a login has been made on this instance. A result of 0 is
@@ -52,14 +52,14 @@ namespace KNmSaldiBD
 
         #region Miembros de IKNmSaldi
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_server = server;
+            g_port = port;
             // The old channel, if any, is aborted before the new one takes its place.
             if (com != null)
                 ((System.ServiceModel.IClientChannel)com).Abort();
-            com = new ServiceWrapper<KNmSaldiBD.ServiceReference.IKNmSaldiWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<KNmSaldiBD.ServiceReference.IKNmSaldiWCF>(server, port).Channel;
 
         }
 

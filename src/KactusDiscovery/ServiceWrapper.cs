@@ -7,17 +7,17 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens a session channel for the contract T at net.tcp://{valueA}:{valueB}/{service}, where
-    /// valueA is the server's host name, valueB its port and {service} T's name less its leading I.
+    /// Opens a session channel for the contract T at net.tcp://{server}:{port}/{service}, where
+    /// server is the server's host name and {service} T's name less its leading I.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string server, string port)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name.Substring(1)));
+                new EndpointAddress("net.tcp://" + server + ":" + port + "/" + typeof(T).Name.Substring(1)));
             KnownTypesSerializerBehavior.Apply(factory.Endpoint.Contract);
             Channel = factory.CreateChannel();
         }
