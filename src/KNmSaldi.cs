@@ -25,7 +25,7 @@ namespace KNmSaldiBD
         /// Last login input, kept so InicializaServer can repeat the login on a new channel.
         /// </summary>
         object g_data_in, g_data_out;
-        string g_Txterror, g_server, g_port;
+        string g_txtError, g_server, g_port;
 
         public KNmSaldi()
         {
@@ -45,8 +45,8 @@ namespace KNmSaldiBD
             // Logs in again with the last input passed to ProgramLogin, so a reconnect only
             // restores the session after a login has been made on this instance. A result of 0 is
             // treated as failure and ends the retry with the returned error text.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 0)
-                throw new COMException(g_Txterror);
+            if (ProgramLogin(g_data_in, out g_data_out, out g_txtError) == 0)
+                throw new COMException(g_txtError);
         }
 
 
