@@ -93,13 +93,11 @@ namespace KNmSaldiBD
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object o;
             try
             {
-                o = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result goes back as DBNull so the COM caller receives a variant value
                 // rather than nothing.
-                return o == null ? DBNull.Value : o;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -110,14 +108,12 @@ namespace KNmSaldiBD
                 // Retries once after reconnecting. A second failure in the retry is not caught
                 // here and leaves the method without conversion to COMException.
                 InicializaServer();
-                o = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return o == null ? DBNull.Value : o;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (System.TimeoutException)
             {
                 InicializaServer();
-                o = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return o == null ? DBNull.Value : o;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (Exception e)
             {
@@ -465,8 +461,7 @@ namespace KNmSaldiBD
             try
             {
                 object[] data_in = (object[])(pDataIN);
-                int resultado = com.GenerarRMT(data_in);
-                return resultado;
+                return com.GenerarRMT(data_in);
             }
             catch (System.ServiceModel.FaultException e)
             {
